@@ -136,8 +136,8 @@ namespace ADFUtil
         }
 
         /// <summary>
-        /// Migrates one folder with no dialog. Failures are reported in message boxes. No OnMessage
-        /// handler is attached, so the migrator's messages never reach the log file.
+        /// Migrates one folder with no dialog. Failures are reported in message boxes. The
+        /// migrator's messages go to the console only, so they never reach the log file.
         /// </summary>
         private void RunSilent(string path)
         {
@@ -152,6 +152,7 @@ namespace ADFUtil
                 return;
             }
             Migrate migrator = new Migrate(path);
+            migrator.OnMessage += new Migrate.LogMessageEventHandler(onMessageConsole);
             migrator.Start();
         }
 
@@ -280,6 +281,9 @@ namespace ADFUtil
             {
                 if (IsTemplateApp(tbPath.Text))
                 {
+                    checkedListBoxWebSites.Items.Clear();
+                    checkedListBoxWebSites.Enabled = true;
+                    foundAtLeastOneApp = true;
                     checkedListBoxWebSites.Items.Add(tbPath.Text, false);
                 }
                 else
@@ -610,9 +614,9 @@ namespace ADFUtil
             {
                 // Store log file in the user's documents folder. If that folder does not exist, store it in the application's directory
                 string appDir = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                // Cuts the path at the last backslash to get the executable's folder. For example,
-                // "C:\Tools\Util.exe" gives "C:\Tools".
-                int strPos = appDir.LastIndexOf(@"\");
+                // Cuts the path at the last directory separator to get the executable's folder. For
+                // example, "C:\Tools\Util.exe" gives "C:\Tools".
+                int strPos = appDir.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
                 string appDirPath = appDir.Substring(0, strPos);
             
                 string datPath = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
