@@ -536,7 +536,15 @@ namespace ADFUtil
                 // IisWebApplication wrapper.
                 string appRootPath = IISHelper.GetPhysicalIISRootDirectory(servername);
                 if (IsTemplateApp(appRootPath))
+                {
+                    if (foundAtLeastOneApp == false)
+                    {
+                        checkedListBoxWebSites.Items.Clear();
+                        checkedListBoxWebSites.Enabled = true;
+                        foundAtLeastOneApp = true;
+                    }
                     checkedListBoxWebSites.Items.Add(appRootPath, false);
+                }
             }
             catch (Exception ex)
             {

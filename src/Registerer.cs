@@ -140,13 +140,12 @@ namespace ADFUtil
                 for (int i = 1; i < args.Length; i++)
                 {
                     sb.AppendFormat(" {0}", args[i]);
-                    // The test uses Contains, so any option containing "registeradf" reads args[2]
-                    // as the port. That includes unregisterADF and both ADF handler options. All
-                    // other options read args[2] as the lower-cased instance name and take the
-                    // port from args[3].
+                    // The options ending in "registeradf" (registerADF and unregisterADF, bare or
+                    // with "/" or "-") read args[2] as the port. All other options read args[2] as
+                    // the lower-cased instance name and take the port from args[3].
                     if (i == 2)
                     {
-                        if (args[1].ToLower().Contains("registeradf"))
+                        if (args[1].ToLower().EndsWith("registeradf"))
                         {
                             port = args[i].Trim();
                         }
@@ -155,7 +154,7 @@ namespace ADFUtil
                             instanceName = args[i].ToLower();
                         }
                     }
-                    if (i == 3 && !args[1].ToLower().Contains("registeradf"))
+                    if (i == 3 && !args[1].ToLower().EndsWith("registeradf"))
                     {
                         port = args[i];
                     }
@@ -528,7 +527,7 @@ namespace ADFUtil
                     {
                         if (m_OSMajorVersion >= 6 && is64BitRegistry == true)
                         {
-                            string adfargs = string.Format("{0} /Host:{1} {2}/Port:{3}",
+                            string adfargs = string.Format("{0} /Host:{1} {2} /Port:{3}",
                                     "-unRegisterADFHandler",
                                     hostName, instanceName, port);
                             RunIISCommand(adfutil64, adfargs, true);
@@ -2148,9 +2147,9 @@ namespace ADFUtil
             {
                 using (StreamWriter w = File.AppendText(m_LogFile))
                 {
-                    // @"\t" is a backslash followed by "t", not a tab character. Only that
-                    // two-character text is replaced, and real tabs pass through.
-                    Msg = Msg.Replace(@"\t", "    ");
+                    // Tab characters become four spaces; a backslash followed by "t", as in
+                    // "C:\temp", is kept.
+                    Msg = Msg.Replace("\t", "    ");
                     string[] strArray = Msg.Split('\n'); 
 
                     for (int i = 0; i < strArray.Length; i++)

@@ -122,6 +122,35 @@ namespace ADFUtil.Tests
             Assert.True(Migrated(viewer));
         }
 
+        object[] ListWebsite(string applications, params string[] apps92)
+        {
+            using (IisHost iis = new IisHost(Path.Combine(root, "iis"), applications))
+            {
+                foreach (string app in apps92)
+                    App(Path.Combine("iis", app), "9.2.0.1324");
+                iis.Register();
+                Reflect.Call(M, form, "InitializeFormWebsite");
+                Assert.Equal("Default Web Site", Reflect.Get<ComboBox>(M, form, "cmbWebsites").Text);
+                return List.Items.Cast<object>().Select(item => (object)item.ToString()).ToArray();
+            }
+        }
+
+        [Fact]
+        public void WebsiteTabListsTheSitesAnd92Applications()
+        {
+            string maps = App("Maps", "9.2.0.1324");
+            string newer = App("Newer", "9.3.0.500");
+            object[] listed = ListWebsite(IisHost.Application("/Maps", maps) + IisHost.Application("/Newer", newer));
+            Assert.Equal(new object[] { "Maps" }, listed);
+        }
+
+        [Fact]
+        public void WebsiteTabListsTheSiteRootWhenItIsTheOnly92Application()
+        {
+            Assert.Equal(new object[] { Path.Combine(root, "iis", "wwwroot") }, ListWebsite("", "wwwroot"));
+            Assert.True(List.Enabled);
+        }
+
         [Fact]
         public void SilentMigrationMigratesTheFolder()
         {
