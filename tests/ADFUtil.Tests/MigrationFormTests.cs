@@ -155,8 +155,19 @@ namespace ADFUtil.Tests
         public void SilentMigrationMigratesTheFolder()
         {
             string maps = App("Maps", "9.2.0.1324");
-            Assert.Empty(Reflect.MessageBoxes(() => Reflect.Call(M, form, "RunSilent", maps)));
+            TextWriter console = Console.Out;
+            StringWriter printed = new StringWriter();
+            Console.SetOut(printed);
+            try
+            {
+                Assert.Empty(Reflect.MessageBoxes(() => Reflect.Call(M, form, "RunSilent", maps)));
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
             Assert.True(Migrated(maps));
+            Assert.Contains("Migrated " + Path.Combine(maps, "web.config"), printed.ToString());
         }
 
         [Fact]
