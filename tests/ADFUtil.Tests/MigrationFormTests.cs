@@ -7,24 +7,22 @@ using Xunit;
 
 namespace ADFUtil.Tests
 {
-    public class MigrationFormTests : IDisposable
+    public class MigrationFormTests : TempFolder
     {
         static readonly Type M = typeof(MigrationForm);
-        readonly string root = Path.Combine(Path.GetTempPath(), "adfutil-" + Guid.NewGuid().ToString("N"));
         readonly string log;
         readonly MigrationForm form = new MigrationForm();
 
         public MigrationFormTests()
         {
-            Directory.CreateDirectory(root);
-            log = Path.Combine(root, "migration.txt");
+            log = Path.Combine(folder, "migration.txt");
             Reflect.Set(M, form, "MigrationLogFile", log);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             form.Dispose();
-            Directory.Delete(root, true);
+            base.Dispose();
         }
 
         /// <summary>
@@ -32,24 +30,24 @@ namespace ADFUtil.Tests
         /// </summary>
         string App(string name, string version)
         {
-            string folder = Path.Combine(root, name);
-            Directory.CreateDirectory(Path.Combine(folder, "controls"));
+            string app = Path.Combine(folder, name);
+            Directory.CreateDirectory(Path.Combine(app, "controls"));
             string reference = typeof(Identity).Namespace + ".Web, Version=" + version + ", Culture=neutral";
-            File.WriteAllText(Path.Combine(folder, "web.config"),
+            File.WriteAllText(Path.Combine(app, "web.config"),
                 "<configuration><system.web><compilation><assemblies><add assembly=\"" + reference + "\" /></assemblies></compilation></system.web></configuration>");
-            File.WriteAllText(Path.Combine(folder, "Default.aspx"), "<%@ Register Assembly=\"" + reference + "\" %>");
-            File.WriteAllText(Path.Combine(folder, "controls", "Map.ascx"), "<%@ Register Assembly=\"" + reference + "\" %>");
-            return folder;
+            File.WriteAllText(Path.Combine(app, "Default.aspx"), "<%@ Register Assembly=\"" + reference + "\" %>");
+            File.WriteAllText(Path.Combine(app, "controls", "Map.ascx"), "<%@ Register Assembly=\"" + reference + "\" %>");
+            return app;
         }
 
         CheckedListBox List { get { return Reflect.Get<CheckedListBox>(M, form, "checkedListBoxWebSites"); } }
 
         string Messages { get { return Reflect.Get<RichTextBox>(M, form, "richTextBoxMsg").Text; } }
 
-        object[] ListFolder(string folder)
+        object[] ListFolder(string path)
         {
             Reflect.Get<TabControl>(M, form, "tabControl1").SelectedIndex = 1;
-            Reflect.Get<TextBox>(M, form, "tbPath").Text = folder;
+            Reflect.Get<TextBox>(M, form, "tbPath").Text = path;
             Reflect.Call(M, form, "InitializeFormFileFolder");
             return List.Items.Cast<object>().ToArray();
         }
@@ -65,9 +63,9 @@ namespace ADFUtil.Tests
         {
             string maps = App("Maps", "9.2.0.1324");
             App("Newer", "9.3.0.500");
-            Directory.CreateDirectory(Path.Combine(root, "Plain"));
+            Directory.CreateDirectory(Path.Combine(folder, "Plain"));
 
-            Assert.Equal(new object[] { maps }, ListFolder(root));
+            Assert.Equal(new object[] { maps }, ListFolder(folder));
             Assert.True(List.Enabled);
         }
 
@@ -88,7 +86,7 @@ namespace ADFUtil.Tests
         {
             string maps = App("Maps", "9.2.0.1324");
             string viewer = App("Viewer", "9.2.0.1324");
-            ListFolder(root);
+            ListFolder(folder);
             List.SetItemChecked(List.Items.IndexOf(maps), true);
 
             Reflect.Call(M, form, "btnMigrate_Click", null, EventArgs.Empty);
@@ -108,7 +106,7 @@ namespace ADFUtil.Tests
         {
             string maps = App("Maps", "9.2.0.1324");
             string viewer = App("Viewer", "9.2.0.1324");
-            ListFolder(root);
+            ListFolder(folder);
 
             Reflect.Call(M, form, "btnMigrate_Click", null, EventArgs.Empty);
             Assert.Contains("No web applications are checked.", Messages);
@@ -124,7 +122,7 @@ namespace ADFUtil.Tests
 
         object[] ListWebsite(string applications, params string[] apps92)
         {
-            using (IisHost iis = new IisHost(Path.Combine(root, "iis"), applications))
+            using (IisHost iis = new IisHost(Path.Combine(folder, "iis"), applications))
             {
                 foreach (string app in apps92)
                     App(Path.Combine("iis", app), "9.2.0.1324");
@@ -147,7 +145,7 @@ namespace ADFUtil.Tests
         [Fact]
         public void WebsiteTabListsTheSiteRootWhenItIsTheOnly92Application()
         {
-            Assert.Equal(new object[] { Path.Combine(root, "iis", "wwwroot") }, ListWebsite("", "wwwroot"));
+            Assert.Equal(new object[] { Path.Combine(folder, "iis", "wwwroot") }, ListWebsite("", "wwwroot"));
             Assert.True(List.Enabled);
         }
 
@@ -173,7 +171,7 @@ namespace ADFUtil.Tests
         [Fact]
         public void SilentMigrationRefusesAMissingFolderAndOneWithNo92Application()
         {
-            string missing = Path.Combine(root, "Missing");
+            string missing = Path.Combine(folder, "Missing");
             string newer = App("Newer", "9.3.0.500");
             Assert.Equal(new[] { "The folder " + missing + " was not found." },
                 Reflect.MessageBoxes(() => Reflect.Call(M, form, "RunSilent", missing)));

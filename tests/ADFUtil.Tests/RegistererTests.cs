@@ -9,22 +9,15 @@ using Xunit;
 
 namespace ADFUtil.Tests
 {
-    public class RegistererTests : IDisposable
+    public class RegistererTests : TempFolder
     {
         static readonly Type R = typeof(Registerer);
-        readonly string folder = Path.Combine(Path.GetTempPath(), "adfutil-" + Guid.NewGuid().ToString("N"));
         readonly string log;
 
         public RegistererTests()
         {
-            Directory.CreateDirectory(folder);
             log = Path.Combine(folder, "ADFUtil.log");
             Reflect.Set(R, null, "m_LogFile", log);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(folder, true);
         }
 
         string WebConfig(string handlers)
