@@ -201,6 +201,8 @@ namespace ADFUtil
                 if (!string.IsNullOrEmpty(iisDirectoryPath))
                 {
                     m_IISDirectory = iisDirectoryPath;
+                    // The site ID is the path's last part, e.g. "1" in "IIS://localhost/W3SVC/1".
+                    m_SiteID = iisDirectoryPath.Substring(iisDirectoryPath.LastIndexOf('/') + 1);
                 }
                 else if (!string.IsNullOrEmpty(siteID))
                 {
@@ -1356,8 +1358,10 @@ namespace ADFUtil
                 Trace.WriteLineIf(doTrace, "Opened file: " + w3WebConfig);
                 WriteToLogFile(@"Opened file: " + w3WebConfig);
             }
-            catch
+            catch (Exception e)
             {
+                WriteToLogFile(string.Format("Error: {0} {1}", w3WebConfig, e.Message));
+                return;
             }
             finally
             {
@@ -1658,8 +1662,8 @@ namespace ADFUtil
                 foreach (Object scriptMapping in (Array)prop["ScriptMaps"].Value)
                 {
                     Trace.WriteLineIf(doTrace, scriptMapping.ToString());
-                    // An entry counts as present when ".*" appears after its first character.
-                    if (scriptMapping.ToString().IndexOf(".*") > 0)
+                    // An entry counts as present when it maps "*", as the one written below does.
+                    if (scriptMapping.ToString().StartsWith("*,"))
                     {
                         WriteToLogFile(@"Mapping already exist.");
                         mappingExist = true;
@@ -2096,15 +2100,14 @@ namespace ADFUtil
                         StringBuilder ert = new StringBuilder();
                         char[] c = new char[1024];
                         // ert collects standard output and std collects standard error. Standard
-                        // output is read to its end before standard error is read.
+                        // error is read in the background while standard output is read here, so
+                        // a child that fills either pipe does not block.
+                        System.Threading.Tasks.Task<string> errorRead = newProcess.StandardError.ReadToEndAsync();
                         while ((a = newProcess.StandardOutput.Read(c, 0, c.Length)) > 0)
                         {
                             ert.Append(c, 0, a);
                         }
-                        while ((a = newProcess.StandardError.Read(c, 0, c.Length)) > 0)
-                        {
-                            std.Append(c, 0, a);
-                        }
+                        std.Append(errorRead.Result);
                         newProcess.WaitForExit();
                         if (std.Length > 0)
                         {

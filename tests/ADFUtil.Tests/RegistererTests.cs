@@ -119,8 +119,8 @@ namespace ADFUtil.Tests
             Reflect.Set(R, null, "m_LogFile", Path.DirectorySeparatorChar + "ADFUtil.log");
             try
             {
-                Assert.Empty(Reflect.MessageBoxes(() => Reflect.Call(R, null, "ExecuteCommand", (object)new[] { exe, "registerADFHandlers", "gis" })));
-                Assert.Contains("Register ADF Hander: localhost gis, Port 80", File.ReadAllText(runLog));
+                Assert.Empty(Reflect.MessageBoxes(() => Reflect.Call(R, null, "ExecuteCommand", (object)new[] { exe, "registerADFHandlers", "gis", "8080" })));
+                Assert.Contains("Register ADF Hander: localhost gis, Port 8080", File.ReadAllText(runLog));
             }
             finally
             {
