@@ -2095,29 +2095,28 @@ namespace ADFUtil
                     newProcess.Start();
                     if (waitforexit)
                     {
-                        int a = 0;
-                        StringBuilder std = new StringBuilder();
-                        StringBuilder ert = new StringBuilder();
-                        char[] c = new char[1024];
-                        // ert collects standard output and std collects standard error. Standard
-                        // error is read in the background while standard output is read here, so
-                        // a child that fills either pipe does not block.
+                        int count = 0;
+                        StringBuilder errorText = new StringBuilder();
+                        StringBuilder outputText = new StringBuilder();
+                        char[] buffer = new char[1024];
+                        // Standard error is read in the background while standard output is read
+                        // here, so a child that fills either pipe does not block.
                         System.Threading.Tasks.Task<string> errorRead = newProcess.StandardError.ReadToEndAsync();
-                        while ((a = newProcess.StandardOutput.Read(c, 0, c.Length)) > 0)
+                        while ((count = newProcess.StandardOutput.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            ert.Append(c, 0, a);
+                            outputText.Append(buffer, 0, count);
                         }
-                        std.Append(errorRead.Result);
+                        errorText.Append(errorRead.Result);
                         newProcess.WaitForExit();
-                        if (std.Length > 0)
+                        if (errorText.Length > 0)
                         {
-                            WriteToLogFile(std.ToString());
+                            WriteToLogFile(errorText.ToString());
                         }
-                        if (ert.Length > 0)
+                        if (outputText.Length > 0)
                         {
-                            WriteToLogFile(ert.ToString());
+                            WriteToLogFile(outputText.ToString());
                         }
-                        output = std.ToString() + " " + ert.ToString();
+                        output = errorText.ToString() + " " + outputText.ToString();
                     }
                     // When not waiting, Close releases this handle while the child keeps running.
                     newProcess.Close();
