@@ -647,20 +647,16 @@ namespace ADFUtil
             Trace.WriteLineIf(doTrace, "Opened web.config");
             WriteToLogFile(@"Opened web.config: " + webConfig);
 
-            string xml4;
-            string xml1;
-            string xml2;
-            string xml3;
-            xml4 = "<add path=\"" + MIME_HANDLER + "\" verb=\"*\"";
-            xml1 = "<add path=\"" + OLD_MIME_HANDLER + "\" verb=\"*\"";
-            xml2 = "<add path=\"" + TILE_HANDLER + "\" verb=\"*\"";
-            xml3 = "<add path=\"" + MAP_HANDLER + "\" verb=\"*\"";
+            string mimeEntry = "<add path=\"" + MIME_HANDLER + "\" verb=\"*\"";
+            string oldMimeEntry = "<add path=\"" + OLD_MIME_HANDLER + "\" verb=\"*\"";
+            string tileEntry = "<add path=\"" + TILE_HANDLER + "\" verb=\"*\"";
+            string mapEntry = "<add path=\"" + MAP_HANDLER + "\" verb=\"*\"";
 
             // This is a plain text probe. It finds only entries with path written first, then
             // verb="*", with single spaces, which is the order this method writes. Any hit
             // triggers a full unregister, then a re-read so the document parsed below reflects the
             // removal.
-            if (filecontents.IndexOf(xml4) > -1 || filecontents.IndexOf(xml1) > -1 || filecontents.IndexOf(xml2) > -1 || filecontents.IndexOf(xml3) > -1 || filecontents.IndexOf("<add path=\"*.agsx\" verb=\"*\" ") > -1)
+            if (filecontents.IndexOf(mimeEntry) > -1 || filecontents.IndexOf(oldMimeEntry) > -1 || filecontents.IndexOf(tileEntry) > -1 || filecontents.IndexOf(mapEntry) > -1 || filecontents.IndexOf("<add path=\"*.agsx\" verb=\"*\" ") > -1)
             {
                 Trace.WriteLineIf(doTrace, "Already registered.  Unregistering...");
                 WriteToLogFile(@"Already registered.  Unregistering...");
@@ -696,95 +692,95 @@ namespace ADFUtil
                     WriteToLogFile(@"httpHandler element not found.");
                     return;
                 }
-                XmlNode newHandler1;
-                XmlAttribute newAttrib1 = null;
-                XmlAttribute newAttrib2 = null;
-                XmlAttribute newAttrib3 = null;
-                XmlAttribute newAttrib4 = null;
-                newHandler1 = doc.CreateNode(XmlNodeType.Element, "add", ns);
-                newAttrib1 = doc.CreateAttribute("verb");
-                newAttrib1.Value = "*";
-                newAttrib2 = doc.CreateAttribute("path");
-                newAttrib2.Value = MIME_HANDLER;
+                XmlNode newHandler;
+                XmlAttribute verbAttrib;
+                XmlAttribute pathAttrib;
+                XmlAttribute typeAttrib;
+                XmlAttribute validateAttrib;
+                newHandler = doc.CreateNode(XmlNodeType.Element, "add", ns);
+                verbAttrib = doc.CreateAttribute("verb");
+                verbAttrib.Value = "*";
+                pathAttrib = doc.CreateAttribute("path");
+                pathAttrib.Value = MIME_HANDLER;
                 string implemType = string.Format("ESRI.ArcGIS.ADF.Web.ImageHandler, ESRI.ArcGIS.ADF.Web, Version={0}, Culture=neutral, PublicKeyToken=8fc3cc631e44ad86", m_ADFVersion);
-                newAttrib3 = doc.CreateAttribute("type");
-                newAttrib3.Value = implemType;
-                newAttrib4 = doc.CreateAttribute("validate");
-                newAttrib4.Value = "false";
+                typeAttrib = doc.CreateAttribute("type");
+                typeAttrib.Value = implemType;
+                validateAttrib = doc.CreateAttribute("validate");
+                validateAttrib.Value = "false";
                 WriteToLogFile(@"ESRI.ArcGIS.ADF.Web.ImageHandler written.");
 
                 // Appending path before verb keeps the saved text matching the probe above on the
                 // next run.
-                newHandler1.Attributes.Append(newAttrib2);
-                newHandler1.Attributes.Append(newAttrib1);
-                newHandler1.Attributes.Append(newAttrib3);
-                newHandler1.Attributes.Append(newAttrib4);
+                newHandler.Attributes.Append(pathAttrib);
+                newHandler.Attributes.Append(verbAttrib);
+                newHandler.Attributes.Append(typeAttrib);
+                newHandler.Attributes.Append(validateAttrib);
                 // Each entry is inserted as the first child. After all four, the section starts
                 // with the map, tile, old MIME and MIME handlers in that order, ahead of any
                 // existing entries.
-                node.InsertBefore(newHandler1, node.FirstChild);
+                node.InsertBefore(newHandler, node.FirstChild);
 
-                Trace.WriteLineIf(doTrace, "Mime Node Added: " + newHandler1.OuterXml);
-                WriteToLogFile(@"Mime Node Added: " + newHandler1.OuterXml);
+                Trace.WriteLineIf(doTrace, "Mime Node Added: " + newHandler.OuterXml);
+                WriteToLogFile(@"Mime Node Added: " + newHandler.OuterXml);
 
-                newHandler1 = doc.CreateNode(XmlNodeType.Element, "add", ns);
-                newAttrib1 = doc.CreateAttribute("verb");
-                newAttrib1.Value = "*";
-                newAttrib2 = doc.CreateAttribute("path");
-                newAttrib2.Value = OLD_MIME_HANDLER;
+                newHandler = doc.CreateNode(XmlNodeType.Element, "add", ns);
+                verbAttrib = doc.CreateAttribute("verb");
+                verbAttrib.Value = "*";
+                pathAttrib = doc.CreateAttribute("path");
+                pathAttrib.Value = OLD_MIME_HANDLER;
                 implemType = string.Format("ESRI.ArcGIS.Server.WebControls.ImageHandler, ESRI.ArcGIS.Server.WebControls, Version={0}, Culture=neutral, PublicKeyToken=8fc3cc631e44ad86", m_ADFVersion);
-                newAttrib3 = doc.CreateAttribute("type");
-                newAttrib3.Value = implemType;
-                newAttrib4 = doc.CreateAttribute("validate");
-                newAttrib4.Value = "false";
+                typeAttrib = doc.CreateAttribute("type");
+                typeAttrib.Value = implemType;
+                validateAttrib = doc.CreateAttribute("validate");
+                validateAttrib.Value = "false";
                 WriteToLogFile(@"ESRI.ArcGIS.Server.WebControls.ImageHandler written.");
 
-                newHandler1.Attributes.Append(newAttrib2);
-                newHandler1.Attributes.Append(newAttrib1);
-                newHandler1.Attributes.Append(newAttrib3);
-                newHandler1.Attributes.Append(newAttrib4);
-                node.InsertBefore(newHandler1, node.FirstChild);
+                newHandler.Attributes.Append(pathAttrib);
+                newHandler.Attributes.Append(verbAttrib);
+                newHandler.Attributes.Append(typeAttrib);
+                newHandler.Attributes.Append(validateAttrib);
+                node.InsertBefore(newHandler, node.FirstChild);
 
-                Trace.WriteLineIf(doTrace, "Mime Node Added: " + newHandler1.OuterXml);
-                WriteToLogFile(@"Mime Node Added: " + newHandler1.OuterXml);
+                Trace.WriteLineIf(doTrace, "Mime Node Added: " + newHandler.OuterXml);
+                WriteToLogFile(@"Mime Node Added: " + newHandler.OuterXml);
 
-                newHandler1 = doc.CreateNode(XmlNodeType.Element, "add", ns);
-                newAttrib1 = doc.CreateAttribute("verb");
-                newAttrib1.Value = "*";
-                newAttrib2 = doc.CreateAttribute("path");
-                newAttrib2.Value = TILE_HANDLER;
+                newHandler = doc.CreateNode(XmlNodeType.Element, "add", ns);
+                verbAttrib = doc.CreateAttribute("verb");
+                verbAttrib.Value = "*";
+                pathAttrib = doc.CreateAttribute("path");
+                pathAttrib.Value = TILE_HANDLER;
                 implemType = string.Format("ESRI.ArcGIS.ADF.Web.DataSources.ArcGISServer.TileHandler, ESRI.ArcGIS.ADF.Web.DataSources.ArcGISServer, Version={0}, Culture=neutral, PublicKeyToken=8fc3cc631e44ad86", m_ADFVersion);
-                newAttrib3 = doc.CreateAttribute("type");
-                newAttrib3.Value = implemType;
-                newAttrib4 = doc.CreateAttribute("validate");
-                newAttrib4.Value = "false";
-                newHandler1.Attributes.Append(newAttrib2);
-                newHandler1.Attributes.Append(newAttrib1);
-                newHandler1.Attributes.Append(newAttrib3);
-                newHandler1.Attributes.Append(newAttrib4);
-                node.InsertBefore(newHandler1, node.FirstChild);
+                typeAttrib = doc.CreateAttribute("type");
+                typeAttrib.Value = implemType;
+                validateAttrib = doc.CreateAttribute("validate");
+                validateAttrib.Value = "false";
+                newHandler.Attributes.Append(pathAttrib);
+                newHandler.Attributes.Append(verbAttrib);
+                newHandler.Attributes.Append(typeAttrib);
+                newHandler.Attributes.Append(validateAttrib);
+                node.InsertBefore(newHandler, node.FirstChild);
 
-                Trace.WriteLineIf(doTrace, "Tile Handler Node Added: " + newHandler1.OuterXml);
-                WriteToLogFile(@"Tile Handler  Node Added: " + newHandler1.OuterXml);
+                Trace.WriteLineIf(doTrace, "Tile Handler Node Added: " + newHandler.OuterXml);
+                WriteToLogFile(@"Tile Handler  Node Added: " + newHandler.OuterXml);
 
-                newHandler1 = doc.CreateNode(XmlNodeType.Element, "add", ns);
-                newAttrib1 = doc.CreateAttribute("verb");
-                newAttrib1.Value = "*";
-                newAttrib2 = doc.CreateAttribute("path");
-                newAttrib2.Value = MAP_HANDLER;
+                newHandler = doc.CreateNode(XmlNodeType.Element, "add", ns);
+                verbAttrib = doc.CreateAttribute("verb");
+                verbAttrib.Value = "*";
+                pathAttrib = doc.CreateAttribute("path");
+                pathAttrib.Value = MAP_HANDLER;
                 implemType = string.Format("ESRI.ArcGIS.ADF.Web.UI.WebControls.MapHandler, ESRI.ArcGIS.ADF.Web.UI.WebControls, Version={0}, Culture=neutral, PublicKeyToken=8fc3cc631e44ad86", m_ADFVersion);
-                newAttrib3 = doc.CreateAttribute("type");
-                newAttrib3.Value = implemType;
-                newAttrib4 = doc.CreateAttribute("validate");
-                newAttrib4.Value = "false";
-                newHandler1.Attributes.Append(newAttrib2);
-                newHandler1.Attributes.Append(newAttrib1);
-                newHandler1.Attributes.Append(newAttrib3);
-                newHandler1.Attributes.Append(newAttrib4);
-                node.InsertBefore(newHandler1, node.FirstChild);
+                typeAttrib = doc.CreateAttribute("type");
+                typeAttrib.Value = implemType;
+                validateAttrib = doc.CreateAttribute("validate");
+                validateAttrib.Value = "false";
+                newHandler.Attributes.Append(pathAttrib);
+                newHandler.Attributes.Append(verbAttrib);
+                newHandler.Attributes.Append(typeAttrib);
+                newHandler.Attributes.Append(validateAttrib);
+                node.InsertBefore(newHandler, node.FirstChild);
 
-                Trace.WriteLineIf(doTrace, "Map Handler Node Added: " + newHandler1.OuterXml);
-                WriteToLogFile(@"Map Handler  Node Added: " + newHandler1.OuterXml);
+                Trace.WriteLineIf(doTrace, "Map Handler Node Added: " + newHandler.OuterXml);
+                WriteToLogFile(@"Map Handler  Node Added: " + newHandler.OuterXml);
             }
 
             // Save rewrites the whole file. Insignificant whitespace is not kept, because the text
@@ -1024,38 +1020,38 @@ namespace ADFUtil
                         }
                     }
 
-                    XmlNode newHandler1;
-                    XmlAttribute newAttrib1 = null;
-                    XmlAttribute newAttrib2 = null;
-                    XmlAttribute newAttrib3 = null;
-                    XmlAttribute newAttrib4 = null;
-                    XmlAttribute newAttrib5 = null;
-                    newHandler1 = doc.CreateNode(XmlNodeType.Element, "add", ns);
-                    newAttrib1 = doc.CreateAttribute("name");
-                    newAttrib1.Value = valueName;
-                    newAttrib2 = doc.CreateAttribute("verb");
-                    newAttrib2.Value = "*";
-                    newAttrib3 = doc.CreateAttribute("path");
-                    newAttrib3.Value = valuePath;
-                    newAttrib4 = doc.CreateAttribute("type");
-                    newAttrib4.Value = valueType;
-                    newAttrib5 = doc.CreateAttribute("preCondition");
-                    newAttrib5.Value = "integratedMode";
+                    XmlNode newHandler;
+                    XmlAttribute nameAttrib;
+                    XmlAttribute verbAttrib;
+                    XmlAttribute pathAttrib;
+                    XmlAttribute typeAttrib;
+                    XmlAttribute preConditionAttrib;
+                    newHandler = doc.CreateNode(XmlNodeType.Element, "add", ns);
+                    nameAttrib = doc.CreateAttribute("name");
+                    nameAttrib.Value = valueName;
+                    verbAttrib = doc.CreateAttribute("verb");
+                    verbAttrib.Value = "*";
+                    pathAttrib = doc.CreateAttribute("path");
+                    pathAttrib.Value = valuePath;
+                    typeAttrib = doc.CreateAttribute("type");
+                    typeAttrib.Value = valueType;
+                    preConditionAttrib = doc.CreateAttribute("preCondition");
+                    preConditionAttrib.Value = "integratedMode";
                     WriteToLogFile(valueName + @" written.");
 
-                    newHandler1.Attributes.Append(newAttrib1);
-                    newHandler1.Attributes.Append(newAttrib3);
-                    newHandler1.Attributes.Append(newAttrib2);
-                    newHandler1.Attributes.Append(newAttrib4);
-                    newHandler1.Attributes.Append(newAttrib5);
+                    newHandler.Attributes.Append(nameAttrib);
+                    newHandler.Attributes.Append(pathAttrib);
+                    newHandler.Attributes.Append(verbAttrib);
+                    newHandler.Attributes.Append(typeAttrib);
+                    newHandler.Attributes.Append(preConditionAttrib);
 
                     // Without a clear element, the entry goes to the top of the section.
                     if (subnode == null)
-                        node.InsertBefore(newHandler1, node.FirstChild);
+                        node.InsertBefore(newHandler, node.FirstChild);
                     else
-                        node.InsertAfter(newHandler1, subnode);
-                    Trace.WriteLineIf(doTrace, "Node value Added: " + newHandler1.OuterXml);
-                    WriteToLogFile(@"Node value Added: " + newHandler1.OuterXml);
+                        node.InsertAfter(newHandler, subnode);
+                    Trace.WriteLineIf(doTrace, "Node value Added: " + newHandler.OuterXml);
+                    WriteToLogFile(@"Node value Added: " + newHandler.OuterXml);
                 }
 
                 doc.Save(webConfig);
