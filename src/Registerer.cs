@@ -607,9 +607,7 @@ namespace ADFUtil
                         string path = string.Format(@"{0}{0}{1}{0}{2}${3}{0}{4}{0}{5}",
                             System.IO.Path.DirectorySeparatorChar.ToString(), host.Trim(), registryFolder.Substring(0, 1),
                             registryFolder.Substring(2), "DotNet", "ESRI.ArcGIS.ADF.dll");
-                        registryFolder = path;
-
-                        FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(registryFolder);
+                        FileVersionInfo fileVersionInfo = FileVersionInfo.GetVersionInfo(path);
                         m_ADFVersion = fileVersionInfo.FileVersion;
                         regKeySoftware.Close();
                     }
@@ -1732,9 +1730,7 @@ namespace ADFUtil
                         outputStr = outputStr.Substring(index + compareSt.Length);
                         outputStr = outputStr.Replace("\r\n", "");
                         outputStr = outputStr.Trim();
-                        string separatorSt=@"""";
-                        char[] separator = separatorSt.ToCharArray();
-                        string[] arrParam = outputStr.Split(separator);
+                        string[] arrParam = outputStr.Split('"');
                         if (arrParam.Length > 0)
                         {
                             for (int j = 0; j < arrParam.Length; j++)
@@ -2055,8 +2051,8 @@ namespace ADFUtil
                     }
                     newKey.Close();
                 }
-                WriteToLogFile(@"IIS Server: " + m_iisFolder.ToString());
-                WriteToLogFile(@"IIS Location: " + m_iisWWWRoot.ToString());
+                WriteToLogFile(@"IIS Server: " + m_iisFolder);
+                WriteToLogFile(@"IIS Location: " + m_iisWWWRoot);
                 WriteToLogFile(@"IIS version: " + m_iisMajorVersion.ToString());
             }
             catch (Exception e)
