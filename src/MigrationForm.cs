@@ -352,28 +352,28 @@ namespace ADFUtil
             base.MinimumSize = base.Size;
             try
             {
-                RegistryKey key = Registry.LocalMachine;
+                RegistryKey localMachine = Registry.LocalMachine;
                 // The ArcGIS Server key wins, and the ArcIMS key is read only when it is absent.
                 // With neither key present, ArcGISName keeps its default and the version fields
                 // stay empty.
-                RegistryKey key2 = key.OpenSubKey(@"SOFTWARE\ESRI\ArcServer\Microsoft .NET Framework Edition");
-                if (key2 != null)
+                RegistryKey arcServerKey = localMachine.OpenSubKey(@"SOFTWARE\ESRI\ArcServer\Microsoft .NET Framework Edition");
+                if (arcServerKey != null)
                 {
                     ArcGISName = "ArcGIS Server";
                     // `as string` yields null when a value is missing or is not a string.
-                    InstallDir = key2.GetValue("InstallDir") as string;
-                    BuildNumber = key2.GetValue("BuildNumber") as string;
-                    SPVersion = key2.GetValue("SPBuild") as string;
+                    InstallDir = arcServerKey.GetValue("InstallDir") as string;
+                    BuildNumber = arcServerKey.GetValue("BuildNumber") as string;
+                    SPVersion = arcServerKey.GetValue("SPBuild") as string;
                 }
                 else
                 {
-                    RegistryKey key3 = key.OpenSubKey(@"SOFTWARE\ESRI\ArcIMS\Microsoft .NET Framework Edition");
-                    if (key3 != null)
+                    RegistryKey arcIMSKey = localMachine.OpenSubKey(@"SOFTWARE\ESRI\ArcIMS\Microsoft .NET Framework Edition");
+                    if (arcIMSKey != null)
                     {
                         ArcGISName = "ArcIMS";
-                        InstallDir = key3.GetValue("InstallDir") as string;
-                        BuildNumber = key3.GetValue("BuildNumber") as string;
-                        SPVersion = key3.GetValue("SPBuild") as string;
+                        InstallDir = arcIMSKey.GetValue("InstallDir") as string;
+                        BuildNumber = arcIMSKey.GetValue("BuildNumber") as string;
+                        SPVersion = arcIMSKey.GetValue("SPBuild") as string;
                     }
                 }
 
@@ -382,10 +382,10 @@ namespace ADFUtil
                     // Versions come from the file version resources of DLLs under
                     // InstallDir\DotNet. A missing DLL throws, and the empty catch then skips the
                     // whole log header.
-                    FileVersionInfo info = FileVersionInfo.GetVersionInfo(InstallDir + @"\DotNet\ESRI.ArcGIS.Carto.dll");
-                    InstallVersion = info.FileVersion;
-                    FileVersionInfo info2 = FileVersionInfo.GetVersionInfo(InstallDir + @"\DotNet\ESRI.ArcGIS.ADF.dll");
-                    ADFVersion = info2.FileVersion;
+                    FileVersionInfo cartoInfo = FileVersionInfo.GetVersionInfo(InstallDir + @"\DotNet\ESRI.ArcGIS.Carto.dll");
+                    InstallVersion = cartoInfo.FileVersion;
+                    FileVersionInfo adfInfo = FileVersionInfo.GetVersionInfo(InstallDir + @"\DotNet\ESRI.ArcGIS.ADF.dll");
+                    ADFVersion = adfInfo.FileVersion;
                 }
                 WriteToLogFile(string.Format(Properties.Resources.Date, DateTime.Now.ToString()));
                 WriteToLogFile(ArcGISName);
