@@ -1170,7 +1170,6 @@ namespace ADFUtil
         {
 
             string opVirDir = string.Format(@"{0}/{1}", m_IISDirectory, "ROOT");
-            string ipInstanceInfo = server + ":" + port;
             try
             {
 
@@ -1388,7 +1387,7 @@ namespace ADFUtil
                 }
                 XmlNodeList handlers = node.ChildNodes;
                 XmlNode handler;
-                XmlAttribute pathAtt;
+                XmlAttribute nameAttrib;
                 string scriptName;
                 bool modified = false;
 
@@ -1397,10 +1396,10 @@ namespace ADFUtil
                 for (int i = handlers.Count - 1; i > -1; i--)
                 {
                     handler = handlers[i];
-                    pathAtt = handler.Attributes["name", ""];
-                    if (pathAtt != null && pathAtt.Value != null)
+                    nameAttrib = handler.Attributes["name", ""];
+                    if (nameAttrib != null && nameAttrib.Value != null)
                     {
-                        scriptName = pathAtt.Value;
+                        scriptName = nameAttrib.Value;
                         if (scriptName.Equals("ESRI_mapHandler"))
                         {
                             node.RemoveChild(handler);
@@ -1769,10 +1768,10 @@ namespace ADFUtil
                     WriteToLogFile(@"Set Mime type " + newExtension + @" " + newMimeType);
                 }
             }
-            catch (Exception exe)
+            catch (Exception e)
             {
-                Trace.WriteLineIf(doTrace, exe.Message);
-                WriteToLogFile(exe.Message);
+                Trace.WriteLineIf(doTrace, e.Message);
+                WriteToLogFile(e.Message);
             }
         }
 
