@@ -2087,7 +2087,6 @@ namespace ADFUtil
                     if (waitforexit)
                     {
                         int count = 0;
-                        StringBuilder errorText = new StringBuilder();
                         StringBuilder outputText = new StringBuilder();
                         char[] buffer = new char[1024];
                         // Standard error is read in the background while standard output is read
@@ -2097,17 +2096,17 @@ namespace ADFUtil
                         {
                             outputText.Append(buffer, 0, count);
                         }
-                        errorText.Append(errorRead.Result);
+                        string errorText = errorRead.Result;
                         newProcess.WaitForExit();
                         if (errorText.Length > 0)
                         {
-                            WriteToLogFile(errorText.ToString());
+                            WriteToLogFile(errorText);
                         }
                         if (outputText.Length > 0)
                         {
                             WriteToLogFile(outputText.ToString());
                         }
-                        output = errorText.ToString() + " " + outputText.ToString();
+                        output = errorText + " " + outputText.ToString();
                     }
                     // When not waiting, Close releases this handle while the child keeps running.
                     newProcess.Close();
